@@ -10,8 +10,6 @@ using Zebra.Sdk.Comm.Internal;
 using Zebra.Sdk.Util.Internal;
 using Zebra.Sdk.Printer.Discovery;
 using Zebra.Sdk.Printer;
-using Zebra.Sdk.File.Internal;
-using Zebra.Sdk.Zpl;
 using System.Linq;
 
 namespace Zebra.Sdk.Comm

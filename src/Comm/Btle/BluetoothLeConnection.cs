@@ -4,10 +4,8 @@ using Java.Lang;
 using Zebra.Sdk.Comm.Btle.Internal;
 using Zebra.Sdk.Comm.Internal;
 using Zebra.Sdk.Comm.Internal.Btle;
-using Zebra.Sdk.File.Internal;
 using Zebra.Sdk.Printer;
 using Zebra.Sdk.Printer.Discovery;
-using Zebra.Sdk.Util;
 using Zebra.Sdk.Util.Internal;
 using System.Collections.Generic;
 
