@@ -48,7 +48,7 @@ namespace Zebra.Sdk.Comm.Internal
                 zebraBluetoothSocket.Connect();
                 return zebraBluetoothSocket;
             }
-            catch (System.IO.IOException e)
+            catch (Java.IO.IOException e)
             {
                 throw new ConnectionException(e.Message, e);
             }

@@ -145,9 +145,9 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 				// Only a successful descriptor write in OnDescriptorWrite sets this back to true.
 				bluetoothLeDeviceConnectionData.Paired = false;
 
-				// Each address holds one receive buffer per characteristic UUID; Dictionary.Add
-				// throws if this UUID already has one.
-				bluetoothLeDeviceConnectionData.ChannelReadOutputStreamMap.Add(CURRENT_DATA_FROM_PRINTER_UUID, new BinaryWriter(new MemoryStream()));
+				// Each address holds one receive buffer per characteristic UUID; a new connect
+				// replaces the old one.
+				bluetoothLeDeviceConnectionData.ChannelReadOutputStreamMap[CURRENT_DATA_FROM_PRINTER_UUID] = new BinaryWriter(new MemoryStream());
 
 				// check manually to verify bluetooth is initialized appropriately
 				if (bluetoothAdapter == null || macAddress == null)
@@ -455,8 +455,8 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 				BinaryWriter outputStream = BluetoothLeDeviceCollection.FindConnectionData(socket.macAddress).ChannelReadOutputStreamMap[socket.PARSER_DATA_FROM_PRINTER_CHAR_UUID];
 				tempBufferedData = ((MemoryStream)outputStream.BaseStream).ToArray();
 				int valuesRead = tempBufferedData.Length;
-				// Rewinds the shared buffer so later notifications are written from its start.
-				outputStream.BaseStream.Position = 0;
+				// Empties the shared buffer so later notifications are written from its start.
+				outputStream.BaseStream.SetLength(0);
 				// Returns -1 whenever nothing has arrived.
 				if (valuesRead <= 0)
 				{
@@ -540,7 +540,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 				byte[] valuesReadFromPrinter = ((MemoryStream)outputStream.BaseStream).ToArray();
 				int valuesRead = valuesReadFromPrinter.Length;
 
-				outputStream.BaseStream.Position = 0;
+				outputStream.BaseStream.SetLength(0);
 
 				if (valuesRead == -1)
 				{
