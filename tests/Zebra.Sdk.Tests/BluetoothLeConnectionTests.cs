@@ -55,11 +55,9 @@ namespace Zebra.Sdk.Tests
         [Fact]
         public void OpenNeedsContextSetBeforehand()
         {
-            var printer = NewPrinter();
-            var connector = new Zebra.Sdk.Comm.Internal.Btle.BluetoothLeZebraConnectorImpl(printer.MacAddress, null);
-            Assert.Contains("Context is null", Assert.Throws<ConnectionException>(() => connector.Open()).Message);
+            var connection = new BluetoothLeConnection(NewPrinter().MacAddress);
+            Assert.Contains("Context is null", Assert.Throws<ConnectionException>(() => connection.Open()).Message);
 
-            var connection = new BluetoothLeConnection(printer.MacAddress);
             connection.Context = new Context();
             connection.Open();
             Assert.True(connection.Connected);

@@ -128,8 +128,8 @@ namespace Zebra.Sdk.Comm.Btle
         private void CancelBluetoothDiscovery()
         {
             //re: https://developer.android.com/develop/connectivity/bluetooth/bt-overview.html#QueringPairedDevices
-            BluetoothManager bm = (BluetoothManager)context.GetSystemService(Context.BluetoothService);
-            BluetoothAdapter bluetoothAdapter = bm.Adapter;
+            BluetoothManager bm = (BluetoothManager)context?.GetSystemService(Context.BluetoothService);
+            BluetoothAdapter bluetoothAdapter = bm?.Adapter;
             // A null adapter means the device has no Bluetooth; the connect attempt still goes
             // ahead.
             if(bluetoothAdapter != null)

@@ -70,8 +70,8 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 		{
 			this.macAddress = macAddress;
 			this.context = context;
-			BluetoothManager bluetoothManager = (BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService);
-			bluetoothAdapter = bluetoothManager.Adapter;
+			BluetoothManager bluetoothManager = (BluetoothManager)context?.GetSystemService(Android.Content.Context.BluetoothService);
+			bluetoothAdapter = bluetoothManager?.Adapter;
 
 			this.PARSER_DATA_FROM_PRINTER_CHAR_UUID = dataFromPrinterUUID;
 			this.PARSER_DATA_TO_PRINTER_CHAR_UUID = dataToPrinterUUID;
