@@ -29,7 +29,7 @@ namespace Zebra.Sdk.Tests
             return printer;
         }
 
-        private static Handler ReestablishAfterRestart(SimulatedPrinter printer, Connection connection)
+        private static void ReestablishAfterRestart(SimulatedPrinter printer, Connection connection)
         {
             connection.Open();
             connection.Close();
@@ -41,7 +41,6 @@ namespace Zebra.Sdk.Tests
             Assert.True(handler.Printer.Connection.Connected);
             Assert.Equal("\"6.3\"", GetVar(handler.Printer.Connection, "appl.link_os_version"));
             handler.Printer.Connection.Close();
-            return handler;
         }
 
         [Fact]
