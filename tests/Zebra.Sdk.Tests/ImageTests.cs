@@ -137,6 +137,10 @@ namespace Zebra.Sdk.Tests
             Assert.Equal(new byte[] { 0xFF, 0x00, 0xFF, 0xFF, 0xFF, 0x00 }, grf);
             byte[] back = GrfToPngConverter.GrfToPng(new MemoryStream(grf), 16, 3);
             Assert.Equal(BlackPixels(png), BlackPixels(back));
+
+            // 11 wide: the 5 pad bits of each row's second byte are white, so they are 0 in the GRF.
+            byte[] narrow = Png(Draw(11, 2, (x, y) => x < 5));
+            Assert.Equal(new byte[] { 0xF8, 0x00, 0xF8, 0x00 }, PngToGrfConverter.PngToGrf(new MemoryStream(narrow)));
         }
     }
 }

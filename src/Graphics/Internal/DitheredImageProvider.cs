@@ -10,7 +10,8 @@ namespace Zebra.Sdk.Graphics.Internal
     {
         /// <summary>
         /// Writes the dithered image row by row, ceil(width / 8) bytes a row, most significant bit
-        /// first, a set bit for white and a cleared bit for black.
+        /// first, a set bit for white and a cleared bit for black. The pad bits past the last
+        /// column are white, so they print nothing.
         /// </summary>
         /// <param name="image">Image to dither.</param>
         /// <param name="output">Stream the packed rows are written to.</param>
@@ -24,6 +25,7 @@ namespace Zebra.Sdk.Graphics.Internal
             {
                 float[] nextRow = y + 1 < height ? ToGray(image.GetRow(y + 1), width) : new float[width];
                 byte[] packedRow = new byte[rowWidthInBytes];
+                packedRow[rowWidthInBytes - 1] = (byte)(0xFF >> (((width - 1) % 8) + 1));
                 for (int x = 0; x < width; x++)
                 {
                     float oldValue = currentRow[x];
