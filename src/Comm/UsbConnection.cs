@@ -254,13 +254,14 @@ namespace Zebra.Sdk.Comm
             byte[] readbuffer = null;
 
             // Values of 0 or 1 go to the base timeout-driven read. Larger values do a single
-            // stream read into a buffer of exactly that size.
+            // stream read, and give back only the bytes that it read.
             if (maxBytesToRead > 1)
             {
                 readbuffer = new byte[maxBytesToRead];
                 try
                 {
-                    ((ZebraUsbSocket) commLink).GetInputStream().BaseStream.Read(readbuffer, 0, readbuffer.Length);
+                    int count = ((ZebraUsbSocket) commLink).GetInputStream().BaseStream.Read(readbuffer, 0, readbuffer.Length);
+                    Array.Resize(ref readbuffer, System.Math.Max(count, 0));
                 }
                 catch (IOException e)
                 {

@@ -31,9 +31,17 @@ namespace Android.Bluetooth
         Disconnecting = 3
     }
 
+    public enum ProfileType
+    {
+        Gatt = 7
+    }
+
     public class BluetoothManager
     {
         public BluetoothAdapter Adapter { get; } = new BluetoothAdapter();
+
+        /// <summary>Connected while a GATT client that is not closed is connected to the device.</summary>
+        public ProfileState GetConnectionState(BluetoothDevice device, ProfileType profile) => BluetoothGatt.StateOf(device);
     }
 
     public class BluetoothAdapter
@@ -190,6 +198,7 @@ namespace Android.Bluetooth
         private static readonly UUID FromPrinterUuid = UUID.FromString("38eb4a81-c570-11e3-9507-0002a5d5c51b");
         private static readonly UUID ToPrinterUuid = UUID.FromString("38eb4a82-c570-11e3-9507-0002a5d5c51b");
 
+        private static readonly List<BluetoothGatt> clients = new();
         private readonly BlockingCollection<Action> callbacks = new();
         private readonly BluetoothGattCallback callback;
         private readonly BluetoothGattService service;
@@ -201,6 +210,10 @@ namespace Android.Bluetooth
         {
             Device = device;
             this.callback = callback;
+            lock (clients)
+            {
+                clients.Add(this);
+            }
             service = new BluetoothGattService(new BluetoothGattCharacteristic(FromPrinterUuid), new BluetoothGattCharacteristic(ToPrinterUuid));
             new Thread(() =>
             {
@@ -237,7 +250,16 @@ namespace Android.Bluetooth
             }
         }
 
-        public ProfileState GetConnectionState(BluetoothDevice device) => state;
+        /// <summary>As on Android, which asks for BluetoothManager.GetConnectionState instead.</summary>
+        public ProfileState GetConnectionState(BluetoothDevice device) => throw new Java.Lang.UnsupportedOperationException("Use BluetoothManager#getConnectionState instead.");
+
+        internal static ProfileState StateOf(BluetoothDevice device)
+        {
+            lock (clients)
+            {
+                return clients.Any(c => c.Device.Address == device.Address && c.state == ProfileState.Connected) ? ProfileState.Connected : ProfileState.Disconnected;
+            }
+        }
 
         public bool DiscoverServices()
         {
@@ -251,7 +273,14 @@ namespace Android.Bluetooth
             Post(() => callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected));
         }
 
-        public void Close() => callbacks.CompleteAdding();
+        public void Close()
+        {
+            lock (clients)
+            {
+                clients.Remove(this);
+            }
+            callbacks.CompleteAdding();
+        }
 
         public BluetoothGattService GetService(UUID uuid) => state == ProfileState.Connected && uuid.Equals(ServiceUuid) ? service : null;
 

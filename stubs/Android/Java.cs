@@ -39,6 +39,13 @@ namespace Java.Lang
         }
     }
 
+    public class UnsupportedOperationException : Exception
+    {
+        public UnsupportedOperationException(string message) : base(message)
+        {
+        }
+    }
+
     public static class JavaSystem
     {
         public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();

@@ -44,6 +44,8 @@ namespace Android.Simulation
         public bool UsbPermission { get; set; } = true;
         /// <summary>False when another program holds the USB interface, so it cannot be claimed.</summary>
         public bool UsbInterfaceFree { get; set; } = true;
+        /// <summary>The most bytes that one USB bulk transfer moves to the printer.</summary>
+        public int UsbTransferLimit { get; set; } = int.MaxValue;
         /// <summary>The size of each write that reached the printer, over any link.</summary>
         public List<int> WriteSizes { get; } = new();
 

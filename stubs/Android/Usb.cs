@@ -92,7 +92,8 @@ namespace Android.Hardware.Usb
         {
             if (endpoint.Direction == UsbAddressing.Out)
             {
-                return printer.Receive(buffer.Take(length).ToArray(), input.Add) ? length : -1;
+                int moved = Math.Min(length, printer.UsbTransferLimit);
+                return printer.Receive(buffer.Take(moved).ToArray(), input.Add) ? moved : -1;
             }
             int count = input.Take(buffer, 0, length, timeout);
             return count > 0 ? count : -1;

@@ -44,6 +44,17 @@ namespace Zebra.Sdk.Tests
         }
 
         [Fact]
+        public void SocketConnectedAgainKeepsItsLink()
+        {
+            var socket = new Zebra.Sdk.Comm.Internal.Btle.ZebraBluetoothLeSocket(NewPrinter().MacAddress, new Context(),
+                Java.Util.UUID.FromString("38eb4a81-c570-11e3-9507-0002a5d5c51b"), Java.Util.UUID.FromString("38eb4a82-c570-11e3-9507-0002a5d5c51b"));
+            socket.Connect();
+
+            socket.Connect();
+            socket.Close();
+        }
+
+        [Fact]
         public void IsBuiltFromEachFormOfConnectionText()
         {
             Assert.Equal("AA:BB:CC:DD:EE:FF", new BluetoothLeConnection(new ConnectionInfo("BTLE:AA:BB:CC:DD:EE:FF"), null).MACAddress);

@@ -28,9 +28,13 @@ namespace Zebra.Sdk.Tests
             Assert.Equal("\"V84.20.18Z\"", GetVar(connection, "appl.name"));
             connection.Write(System.Text.Encoding.ASCII.GetBytes("! U1 getvar \"appl.name\"\r\n"));
             Assert.Equal("\"V84", System.Text.Encoding.ASCII.GetString(connection.Read(4)));
+            Assert.Equal(".20.18Z\"", System.Text.Encoding.ASCII.GetString(connection.Read(100)));
+            printer.UsbTransferLimit = 10;
+            connection.Write(System.Text.Encoding.ASCII.GetBytes("^XA^FDHi^FS^XZ\n"));
             connection.Close();
 
             Assert.False(connection.Connected);
+            Assert.Equal("^XA^FDHi^FS^XZ\n", System.Text.Encoding.ASCII.GetString(printer.Printed));
         }
 
         [Fact]

@@ -3,8 +3,8 @@
  * device's first interface, opens and claims it, and wraps the endpoints in stream adapters. Reads
  * go through UsbInputStream, which buffers bytes from bulk transfers in a queue and hands them out
  * on demand. Writes go through UsbOutputStream, which sends each buffer as one bulk transfer with
- * a single retry. The stream getters return what Connect built, so they return null until it has
- * run.
+ * a single retry of what it did not send. The stream getters return what Connect built, so they
+ * return null until it has run.
  */
 using Android.Hardware.Usb;
 using System;
@@ -69,8 +69,8 @@ namespace Zebra.Sdk.Comm.Internal
 
         public void Close()
         {
-            connection.Close();
             connection.ReleaseInterface(usbInterface);
+            connection.Close();
         }
 
         public BinaryWriter GetOutputStream()
@@ -238,12 +238,13 @@ namespace Zebra.Sdk.Comm.Internal
         public void Write(byte[] buffer)
         {
             int bytesWritten = connection.BulkTransfer(outEndpoint, buffer, buffer.Length, 500);
-            // A short or failed transfer resends the whole buffer from its start once. A second
+            // A short or failed transfer resends, once, the bytes that it did not send. A second
             // shortfall throws.
             if (bytesWritten != buffer.Length)
             {
-                int retryWritten = connection.BulkTransfer(outEndpoint, buffer, buffer.Length, 500);
-                if (retryWritten != buffer.Length)
+                int alreadyWritten = System.Math.Max(bytesWritten, 0);
+                int retryWritten = connection.BulkTransfer(outEndpoint, buffer.Skip(alreadyWritten).ToArray(), buffer.Length - alreadyWritten, 500);
+                if (retryWritten != buffer.Length - alreadyWritten)
                 {
                     throw new ConnectionException("Error writing to connection: Failed to write all of the data.");
                 }

@@ -135,8 +135,9 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 					}
 
 					// Already connected through a shared gatt: nothing to do, and the reference
-					// count is not incremented on this path.
-					if (bluetoothDevice != null && gatt.GetConnectionState(bluetoothDevice) == ProfileState.Connected)
+					// count is not incremented on this path. BluetoothGatt cannot report its own
+					// connection state, so BluetoothManager is asked.
+					if (bluetoothDevice != null && ((BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService)).GetConnectionState(bluetoothDevice, ProfileType.Gatt) == ProfileState.Connected)
 					{
 						return;
 					}
@@ -169,6 +170,8 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 				long timeAtStartOfTry = JavaSystem.CurrentTimeMillis();//for new gatt connections, wait until paired and services are discovered before allowing connect to return.
 
 				bluetoothDevice = bluetoothAdapter.GetRemoteDevice(macAddress);
+				// A failure of an earlier attempt must not end this one's waits.
+				gattSuccess = true;
 				// With autoConnect false, Android makes a direct connection attempt rather than
 				// waiting for the device to appear.
 				BluetoothGatt newBluetoothGatt = bluetoothDevice.ConnectGatt(context, false, new BluetoothLeGattCallback(this));
@@ -453,10 +456,16 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 					return tempValue;
 				}
 				BinaryWriter outputStream = BluetoothLeDeviceCollection.FindConnectionData(socket.macAddress).ChannelReadOutputStreamMap[socket.PARSER_DATA_FROM_PRINTER_CHAR_UUID];
-				tempBufferedData = ((MemoryStream)outputStream.BaseStream).ToArray();
-				int valuesRead = tempBufferedData.Length;
-				// Empties the shared buffer so later notifications are written from its start.
-				outputStream.BaseStream.SetLength(0);
+				int valuesRead;
+				// OnCharacteristicChanged writes under the same lock, so no notification lands
+				// between the copy and the emptying.
+				lock (outputStream)
+				{
+					tempBufferedData = ((MemoryStream)outputStream.BaseStream).ToArray();
+					valuesRead = tempBufferedData.Length;
+					// Empties the shared buffer so later notifications are written from its start.
+					outputStream.BaseStream.SetLength(0);
+				}
 				// Returns -1 whenever nothing has arrived.
 				if (valuesRead <= 0)
 				{
@@ -536,11 +545,16 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 
 				BinaryWriter outputStream = BluetoothLeDeviceCollection.FindConnectionData(socket.macAddress).ChannelReadOutputStreamMap[socket.PARSER_DATA_FROM_PRINTER_CHAR_UUID];
 
-				// Make a copy of the bytes read from the printer.
-				byte[] valuesReadFromPrinter = ((MemoryStream)outputStream.BaseStream).ToArray();
-				int valuesRead = valuesReadFromPrinter.Length;
+				byte[] valuesReadFromPrinter;
+				int valuesRead;
+				lock (outputStream)
+				{
+					// Make a copy of the bytes read from the printer.
+					valuesReadFromPrinter = ((MemoryStream)outputStream.BaseStream).ToArray();
+					valuesRead = valuesReadFromPrinter.Length;
 
-				outputStream.BaseStream.SetLength(0);
+					outputStream.BaseStream.SetLength(0);
+				}
 
 				if (valuesRead == -1)
 				{
@@ -729,7 +743,11 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 					if (data != null && data.ChannelReadOutputStreamMap.ContainsKey(characteristic.Uuid))
 					{
 						// If both the uuids and channels match then write the data to their respective channel
-						data.ChannelReadOutputStreamMap[characteristic.Uuid].Write(characteristic.GetValue());
+						BinaryWriter channel = data.ChannelReadOutputStreamMap[characteristic.Uuid];
+						lock (channel)
+						{
+							channel.Write(characteristic.GetValue());
+						}
 					}
 				}
 				catch

@@ -112,7 +112,7 @@ namespace Zebra.Sdk.Graphics.Internal.Android
                     // Bytes per packed row, rounded up; a width of 10 gives 1 + 1 = 2.
                     int rowWidthInBytes = Width / 8 + ((Width % 8 != 0) ? 1 : 0);
 
-                    Bitmap bufferedImage = Bitmap.CreateBitmap(Width, Height, Bitmap.Config.Rgb565);
+                    using Bitmap bufferedImage = Bitmap.CreateBitmap(Width, Height, Bitmap.Config.Rgb565);
 
                     RemovePixelPaddingFromRaster(Width, Height, ditheredBytes, bufferedImage, rowWidthInBytes);
 
