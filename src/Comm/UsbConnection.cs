@@ -69,7 +69,7 @@ namespace Zebra.Sdk.Comm
         ///</summary>
         ///<param name="manager">A UsbManager for the given connection</param>
         ///<param name="device">The UsbDevice to connect to</param>
-        public UsbConnection(UsbManager manager, UsbDevice device) : this(manager, device, 5000, 500)
+        public UsbConnection(UsbManager manager, UsbDevice device) : this(manager, device, DEFAULT_MAX_TIMEOUT_FOR_READ, DEFAULT_TIME_TO_WAIT_FOR_MORE_DATA)
         {
         }
 
