@@ -260,7 +260,7 @@ namespace Zebra.Sdk.Comm
                 readbuffer = new byte[maxBytesToRead];
                 try
                 {
-                    int count = ((ZebraUsbSocket) commLink).GetInputStream().BaseStream.Read(readbuffer, 0, readbuffer.Length);
+                    int count = commLink.GetInputStream().BaseStream.Read(readbuffer, 0, readbuffer.Length);
                     Array.Resize(ref readbuffer, System.Math.Max(count, 0));
                 }
                 catch (IOException e)

@@ -178,7 +178,7 @@ namespace Zebra.Sdk.Comm.Internal
         internal static String DecodeZmotifSerialNumber(String serialNumber)
         {
             StringBuilder decodedSN = new StringBuilder();
-            double exactSerialNum = 0;
+            int exactSerialNum = 0;
             try
             {
                 exactSerialNum = int.Parse(serialNumber, System.Globalization.CultureInfo.InvariantCulture);
@@ -191,7 +191,7 @@ namespace Zebra.Sdk.Comm.Internal
             StringBuilder binarySerialString = new StringBuilder();
             for (int index = 31; index >= 25; index--)
             {
-                binarySerialString.Append(Convert.ToString((int) (exactSerialNum) >> index & 0x1));
+                binarySerialString.Append(Convert.ToString(exactSerialNum >> index & 0x1));
             }
             int whichModel = Convert.ToInt32(binarySerialString.ToString(), 2);
             switch (whichModel)
@@ -240,7 +240,7 @@ namespace Zebra.Sdk.Comm.Internal
             binarySerialString = new StringBuilder();
             for (int index = 24; index >= 19; index--)
             {
-                binarySerialString.Append(Convert.ToString((int)(exactSerialNum) >> index & 0x1));
+                binarySerialString.Append(Convert.ToString(exactSerialNum >> index & 0x1));
             }
             int whichYear = Convert.ToInt32(binarySerialString.ToString(), 2);
             // YY and WW are 6-bit fields, 0-63, always padded to two digits.
@@ -254,7 +254,7 @@ namespace Zebra.Sdk.Comm.Internal
             binarySerialString = new StringBuilder();
             for (int index = 18; index >= 13; index--)
             {
-                binarySerialString.Append(Convert.ToString((int)(exactSerialNum) >> index & 0x1));
+                binarySerialString.Append(Convert.ToString(exactSerialNum >> index & 0x1));
             }
             int whichWW = Convert.ToInt32(binarySerialString.ToString(), 2);
             if (whichWW < 10)
@@ -271,7 +271,7 @@ namespace Zebra.Sdk.Comm.Internal
             // "10A150700123".
             for (int index = 12; index >= 0; index--)
             {
-                binarySerialString.Append(Convert.ToString((int)(exactSerialNum) >> index & 0x1));
+                binarySerialString.Append(Convert.ToString(exactSerialNum >> index & 0x1));
             }
             int remainingNumber = Convert.ToInt32(binarySerialString.ToString(), 2);
 

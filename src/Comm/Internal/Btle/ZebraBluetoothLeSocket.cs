@@ -600,7 +600,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 			public override void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, [GeneratedEnum] GattStatus status)
 			{
 				// Success here ends the pairing wait in Connect.
-				if ((int)status == (int)GattStatus.Success)
+				if (status == GattStatus.Success)
 				{
 					BluetoothLeDeviceConnectionData connectionData = BluetoothLeDeviceCollection.FindConnectionData(socket.macAddress);
 					connectionData.Paired = true;
@@ -646,7 +646,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 
 			public override void OnServicesDiscovered(BluetoothGatt gatt, [GeneratedEnum] GattStatus status)
 			{
-				if ((int)status == (int)GattStatus.Success)
+				if (status == GattStatus.Success)
 				{
 					BluetoothGattService service = gatt.GetService(PARSER_DATA_SERVICE_UUID);
 					if (service != null)
