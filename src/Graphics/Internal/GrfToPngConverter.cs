@@ -74,7 +74,7 @@ namespace Zebra.Sdk.Graphics.Internal
                 {
 
                     // PNG is lossless, so the quality argument 100 has no effect.
-                    Boolean success = img.Compress(Bitmap.CompressFormat.Png, 100, convertedStream);
+                    img.Compress(Bitmap.CompressFormat.Png, 100, convertedStream);
 
                     convertedStream.Flush();
                     imageBytes = convertedStream.ToArray();
