@@ -364,12 +364,12 @@ namespace Zebra.Sdk.Comm.Internal.Btle
                      {
                          // This holds the exclusive end index of the next packet, capped at
                          // data.Length.
-                         int amountLeftToWrite = amountAlreadyWritten + amountToWritePerPacket;
-                         if (amountLeftToWrite >= data.Length)
+                         int endOfPacket = amountAlreadyWritten + amountToWritePerPacket;
+                         if (endOfPacket >= data.Length)
                          {
-                             amountLeftToWrite = data.Length;
+                             endOfPacket = data.Length;
                          }
-                         byte[] subData = Arrays.CopyOfRange(data, amountAlreadyWritten, amountLeftToWrite);
+                         byte[] subData = Arrays.CopyOfRange(data, amountAlreadyWritten, endOfPacket);
                          amountActuallyWritten += subData.Length;
 
                          Dictionary<UUID, bool> channelWriteFinished = connectionData.ChannelWriteFinishedMap;
@@ -383,7 +383,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
                              throw new IOException("Bluetooth LE Write failed");
                          }
 
-                         amountAlreadyWritten = amountLeftToWrite;
+                         amountAlreadyWritten = endOfPacket;
                          long startTime = JavaSystem.CurrentTimeMillis();
 
                          // Each packet waits up to 10 s for its confirmation.
@@ -490,10 +490,10 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 						return tempBufferedData.Length;
 					}
 					byte[] destination = new byte[1024];
-					int data = Read(destination);
-					if (data > 0)
+					int bytesRead = Read(destination);
+					if (bytesRead > 0)
 					{
-						byte[] readData = Arrays.CopyOfRange(destination, 0, data);
+						byte[] readData = Arrays.CopyOfRange(destination, 0, bytesRead);
 						// Read may have left bytes beyond the first 1024 in tempBufferedData, so
 						// the pulled block goes in front to keep byte order. Example: with 1500
 						// bytes waiting, 1024 are pulled and 476 left; all 1500 are stored in
@@ -507,7 +507,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 							tempBufferedData = readData;
 						}
 					}
-					return data >= 0 ? data : 0;
+					return bytesRead >= 0 ? bytesRead : 0;
 				}
 			}
 			public int Read(byte[] destination)
