@@ -46,6 +46,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 		/// </summary>
 		private static readonly object connectLock = new object();
 
+		private readonly BluetoothManager bluetoothManager;
 		private readonly BluetoothAdapter bluetoothAdapter;
 		private BluetoothDevice bluetoothDevice;
 		private BluetoothGattCharacteristic sendDataCharacteristic;
@@ -70,7 +71,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 		{
 			this.macAddress = macAddress;
 			this.context = context;
-			BluetoothManager bluetoothManager = (BluetoothManager)context?.GetSystemService(Android.Content.Context.BluetoothService);
+			bluetoothManager = (BluetoothManager)context?.GetSystemService(Android.Content.Context.BluetoothService);
 			bluetoothAdapter = bluetoothManager?.Adapter;
 
 			this.PARSER_DATA_FROM_PRINTER_CHAR_UUID = dataFromPrinterUUID;
@@ -137,7 +138,7 @@ namespace Zebra.Sdk.Comm.Internal.Btle
 					// Already connected through a shared gatt: nothing to do, and the reference
 					// count is not incremented on this path. BluetoothGatt cannot report its own
 					// connection state, so BluetoothManager is asked.
-					if (bluetoothDevice != null && ((BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService)).GetConnectionState(bluetoothDevice, ProfileType.Gatt) == ProfileState.Connected)
+					if (bluetoothDevice != null && bluetoothManager.GetConnectionState(bluetoothDevice, ProfileType.Gatt) == ProfileState.Connected)
 					{
 						return;
 					}
